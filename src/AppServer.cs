@@ -158,7 +158,7 @@ namespace PritaLia
                             baudRate = 9600;
                             // Every port is tried at 9600 baud. A port counts as the device only
                             // if it enters configuration mode and returns base info whose type is
-                            // not None.
+                            // not Unknown.
                             _DeviceService = new DeviceService(com, baudRate);
                             if (_DeviceService.InConfiguration())
                             {
@@ -167,7 +167,7 @@ namespace PritaLia
                                 device = _DeviceService.GetDeviceBaseInfo();
                             }
 
-                            if (device != null && device.DeviceType != DeviceType.None)
+                            if (device != null && device.DeviceType != DeviceType.Unknown)
                             {
                                 _Device = device;
                                 isFind = true;
@@ -674,7 +674,7 @@ namespace PritaLia
                 if (_DeviceService.InConfiguration())
                 {
                     Device device = _DeviceService.GetDeviceBaseInfo();
-                    if (device != null && device.DeviceType != DeviceType.None)
+                    if (device != null && device.DeviceType != DeviceType.Unknown)
                     {
                         _Device = device;
                     }
@@ -764,7 +764,7 @@ namespace PritaLia
                 if (_DeviceService.InConfiguration())
                 {
                     Device device = _DeviceService.GetDeviceBaseInfo();
-                    if (device != null && device.DeviceType != DeviceType.None)
+                    if (device != null && device.DeviceType != DeviceType.Unknown)
                     {
                         _Device = device;
                     }
