@@ -93,9 +93,9 @@ namespace PritaLia
                 #region -UI变更放在这里-
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    // A null device or DeviceType.Null ends the session instead of showing partial
+                    // A null device or DeviceType.Unknown ends the session instead of showing partial
                     // data.
-                    if (device == null || device.DeviceType == DeviceType.Null)
+                    if (device == null || device.DeviceType == DeviceType.Unknown)
                     {
                         _AppServer.Dispose();
                         return;
@@ -293,7 +293,7 @@ namespace PritaLia
                     SetControlReadWriteStatus(false);
                     SetStatus(Properties.Resources.l_012);
 
-                    if (code == ErrorCode.Success && config != null)
+                    if (code == ErrorCode.OK && config != null)
                     {
                         // The app jumps from the device page to quick settings only after the
                         // first successful read. Later reads keep the current page.
@@ -334,7 +334,7 @@ namespace PritaLia
                     SetControlReadWriteStatus(false);
                     SetStatus(Properties.Resources.l_012);
 
-                    if (code == ErrorCode.Success)
+                    if (code == ErrorCode.OK)
                     {
                         // _Config already holds the saved values, because GetDeviceConfig edits it
                         // in place. Showing it again re-applies the bucketing and defaults the
