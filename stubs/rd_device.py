@@ -95,7 +95,6 @@ class Device:
 
     # ---- text commands ------------------------------------------------------------------
     def command(self, line):
-        s = self.settings
         if line == '#Debug,Exit':
             self.debug = False
             self.reply([], '@Debug,OK#')

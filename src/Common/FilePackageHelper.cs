@@ -47,7 +47,7 @@ namespace PritaLia.Common
                     stream.Write(headerBytes, 0, headerBytes.Length);
                     stream.Write(content, 0, content.Length);
                 }
-                return new PackageResult { Success = true, Data = new PackageData { FileType = type, HwInfo = hwInfo, ContentBytes = content } };
+                return new PackageResult { Success = true };
             }
             catch (Exception)
             {
