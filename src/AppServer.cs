@@ -282,7 +282,9 @@ namespace PritaLia
                             //进入调试模式
                             if (_DeviceService.ExitConfiguration())
                             {
-                                // Received data goes to OnRevCOMLog only while in debugging mode.
+                                // Received data goes to OnRevCOMLog only while in debugging mode,
+                                // once however often debugging is chosen.
+                                _DeviceService.OnRevData -= _DeviceService_OnRevData;
                                 _DeviceService.OnRevData += _DeviceService_OnRevData;
                                 isOK = true;
                             }
@@ -559,7 +561,6 @@ namespace PritaLia
                 _DfuService = new DfuService();
                 _DfuService.PortName = PortName;
                 _DfuService.BaudRate = BaudRate;
-                _DfuService.YmodemUploadFileAsync(fileName, fileContext);
                 _DfuService.OnUpgrade += (bool isOK) =>
                 {
                     if (isOK)
@@ -576,6 +577,7 @@ namespace PritaLia
                 {
                     progress = p;
                 };
+                _DfuService.YmodemUploadFileAsync(fileName, fileContext);
 
                 // Reports the latest progress every 100 ms. The loop ends only when OnUpgrade
                 // fires.
@@ -637,7 +639,6 @@ namespace PritaLia
                 _ReadWriteConfigureBinaryFileService = new ReadWriteConfigureBinaryFileService();
                 _ReadWriteConfigureBinaryFileService.PortName = PortName;
                 _ReadWriteConfigureBinaryFileService.BaudRate = BaudRate;
-                _ReadWriteConfigureBinaryFileService.ReadConfigureBinaryFileAsync();
                 _ReadWriteConfigureBinaryFileService.OnRead += (bool isOK, byte[] bytes) =>
                 {
                     if (isOK)
@@ -654,6 +655,7 @@ namespace PritaLia
                 {
                     progress = p;
                 };
+                _ReadWriteConfigureBinaryFileService.ReadConfigureBinaryFileAsync();
 
                 // Polls every 100 ms. The loop ends only when OnRead fires.
                 while (!isEnd)
@@ -667,9 +669,13 @@ namespace PritaLia
                 /////////////////////////////////////////////////////////
                 //再一次重新初始化组态工具
                 System.Threading.Thread.Sleep(1000);
-                // Reopens configuration mode at 9600 and refreshes _Device. IsConnected is not
-                // changed and OnConnected is not raised. If the device does not answer, the old
-                // _Device is kept.
+                // Reopens configuration mode at 9600 and refreshes _Device, unless Dispose ran in
+                // the meantime. IsConnected is not changed and OnConnected is not raised. If the
+                // device does not answer, the old _Device is kept.
+                if (!IsRunning)
+                {
+                    return;
+                }
                 _DeviceService = new DeviceService(PortName, BaudRate);
                 if (_DeviceService.InConfiguration())
                 {
@@ -730,7 +736,6 @@ namespace PritaLia
                 _ReadWriteConfigureBinaryFileService = new ReadWriteConfigureBinaryFileService();
                 _ReadWriteConfigureBinaryFileService.PortName = PortName;
                 _ReadWriteConfigureBinaryFileService.BaudRate = BaudRate;
-                _ReadWriteConfigureBinaryFileService.WriteConfigureBinaryFileAsync(fileContext);
                 _ReadWriteConfigureBinaryFileService.OnWrite += (bool isOK) =>
                 {
                     if (isOK)
@@ -747,6 +752,7 @@ namespace PritaLia
                 {
                     progress = p;
                 };
+                _ReadWriteConfigureBinaryFileService.WriteConfigureBinaryFileAsync(fileContext);
 
                 // Polls every 100 ms. The loop ends only when OnWrite fires.
                 while (!isEnd)
@@ -760,6 +766,10 @@ namespace PritaLia
                 //再一次重新初始化组态工具
                 System.Threading.Thread.Sleep(1000);
                 // Reopens configuration mode after the write, in the same way as after a read.
+                if (!IsRunning)
+                {
+                    return;
+                }
                 _DeviceService = new DeviceService(PortName, BaudRate);
                 if (_DeviceService.InConfiguration())
                 {

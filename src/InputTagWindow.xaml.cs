@@ -68,8 +68,9 @@ namespace PritaLia
                 return;
             }
 
-            // Rejects the input if any existing tag has the same channel text or the same tag ID.
-            if (TagList != null && TagList.Count(a => a.Channel == channel || a.TagID == tagId) > 0)
+            // Rejects the input if any existing tag has the same channel number ("03" and "3" are
+            // one channel) or the same tag ID.
+            if (TagList != null && TagList.Count(a => (int.TryParse(a.Channel, out int c) && c == Convert.ToInt32(channel)) || a.TagID == tagId) > 0)
             {
                 MessageBox.Show(Properties.Resources.l_128, Properties.Resources.l_095, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                 return;

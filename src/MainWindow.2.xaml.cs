@@ -482,6 +482,11 @@ namespace PritaLia
                     labDeviceType.Content = "--";
                     labFirmwareVersion.Content = "--";
 
+                    // A session that ends in debug mode leaves it, so a reconnect starts in
+                    // configuration mode.
+                    IsDebuging = false;
+                    btnDebugMode.Content = Properties.Resources.l_013;
+                    SetControlDebugging(false);
                     SetControlConnectStatus(false);
                 }));
             };
@@ -2293,6 +2298,11 @@ namespace PritaLia
                     if (isClose == MessageBoxResult.No)
                     {
                         e.Cancel = true;
+                        // The window stays open, so its status timer runs again.
+                        if (_Timer != null)
+                        {
+                            _Timer.Start();
+                        }
                     }
                 }
             }

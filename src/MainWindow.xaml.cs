@@ -639,6 +639,11 @@ namespace PritaLia
                     this.labID.Content = "--";
                     this.labDeviceType.Content = "--";
                     this.labFirmwareVersion.Content = "--";
+                    // A session that ends in debug mode leaves it, so a reconnect starts in
+                    // configuration mode.
+                    IsDebuging = false;
+                    this.btnDebugMode.Content = Properties.Resources.l_013;
+                    SetControlDebugging(false);
                     SetControlConnectStatus(false);
                 }));
                 #endregion
@@ -2377,7 +2382,9 @@ namespace PritaLia
             };
             if (openFileDialog.ShowDialog() == true)
             {
-                txtReadConfigureBinaryFilePath.Text = openFileDialog.FileName;
+                // The read saves into a folder, so the chosen file's folder is taken, with the
+                // trailing backslash the read handler needs.
+                txtReadConfigureBinaryFilePath.Text = System.IO.Path.GetDirectoryName(openFileDialog.FileName) + "\\";
             }
         }
 
@@ -2773,6 +2780,8 @@ namespace PritaLia
                     if (rt == MessageBoxResult.No)
                     {
                         e.Cancel = true;
+                        // The window stays open, so its status timer runs again.
+                        if (_Timer != null) _Timer.Start();
                     }
                 }
             }

@@ -69,15 +69,16 @@ namespace PritaLia.Tests
         {
             string conf = Path.Combine(_dir, "device.conf");
             File.WriteAllBytes(conf, Content(100));
-            using (new StandIn("--conf", conf, "--spoil-dae"))
+            using (var standIn = new StandIn("--conf", conf, "--spoil-dae"))
             {
                 var server = DeviceJobsTests.Connect(out _);
                 var (status, bytes) = ReadFile(server);
                 Assert.Equal(0, status);
                 Assert.Null(bytes);
-                // The program reopens configuration mode after the transfer, failed or not.
-                Thread.Sleep(5000);
+                // MainWindow disconnects on a failed read, and the port is then not reopened.
                 DeviceJobsTests.Close(server);
+                Thread.Sleep(5000);
+                Assert.Equal(1, standIn.Count("#Debug,Exit"));
             }
         }
 

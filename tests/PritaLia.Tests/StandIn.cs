@@ -50,6 +50,12 @@ namespace PritaLia.Tests
             lock (_lines) return _lines.Contains("RX " + line);
         }
 
+        /// <summary>How many times the stand-in printed that it received this line.</summary>
+        public int Count(string line)
+        {
+            lock (_lines) return _lines.FindAll(l => l == "RX " + line).Count;
+        }
+
         public void Dispose()
         {
             Process.Start("kill", "-TERM " + _process.Id).WaitForExit();
