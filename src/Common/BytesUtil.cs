@@ -24,9 +24,9 @@ namespace PritaLia.Common
 
         public static int IndexOf<T>(this IList<T> source, T[] target, int pos, int length) where T : IEquatable<T>
         {
-            // The strict < means a match ending exactly at the window's last element is not found.
-            // Example: pos 0, length 4, target of 2 tries starts 0 and 1 only.
-            for (int i = pos; i + target.Length < pos + length; i++)
+            // Every start whose match still fits in the window is tried, including one that ends at
+            // its last element. Example: pos 0, length 4, target of 2 tries starts 0, 1 and 2.
+            for (int i = pos; i + target.Length <= pos + length; i++)
             {
                 bool flag = true;
                 for (int j = 0; j < target.Length; j++)

@@ -1272,7 +1272,7 @@ namespace PritaLia.Engine
                     hasData = false;
                     partType = "CMD";
                     // The second field is 0 when ProxyIP is null or empty and 1 otherwise.
-                    resData = Helper.TryExecutCMD(partType, string.Format("*{0},{1},{2},{3}#", Password, "201", string.IsNullOrEmpty(deviceConfig.ProxyIP) ? 0 : 1, deviceConfig.ProxyIP, deviceConfig.ProxyPort));
+                    resData = Helper.TryExecutCMD(partType, string.Format("*{0},{1},{2},{3},{4}#", Password, "201", string.IsNullOrEmpty(deviceConfig.ProxyIP) ? 0 : 1, deviceConfig.ProxyIP, deviceConfig.ProxyPort));
                     if (!string.IsNullOrEmpty(resData))
                     {
                         string[] items;
@@ -2067,7 +2067,7 @@ namespace PritaLia.Engine
                     #region //Proxy
                     hasData = false;
                     partType = "CMD";
-                    resData = Helper.TryExecutCMD(partType, string.Format("*{0},{1},{2},{3}#", Password, "201", string.IsNullOrEmpty(deviceConfig.ProxyIP) ? 0 : 1, deviceConfig.ProxyIP, deviceConfig.ProxyPort));
+                    resData = Helper.TryExecutCMD(partType, string.Format("*{0},{1},{2},{3},{4}#", Password, "201", string.IsNullOrEmpty(deviceConfig.ProxyIP) ? 0 : 1, deviceConfig.ProxyIP, deviceConfig.ProxyPort));
                     if (!string.IsNullOrEmpty(resData))
                     {
                         string[] items;

@@ -168,9 +168,8 @@ namespace PritaLia.Engine
                                     _Device.DeviceType = Model.DeviceType.Unknown;
                                 }
                                 // Hardware, module and protocol are set only for a known device
-                                // type. If no hardware token matches, HardwareType keeps its
-                                // earlier value. GetDeviceConfig and SetDeviceConfig then dispatch
-                                // on that earlier value.
+                                // type. If no hardware token matches, HardwareType becomes
+                                // Unknown, and GetDeviceConfig and SetDeviceConfig end in Error.
                                 if (_Device.DeviceType != Model.DeviceType.Unknown)
                                 {
                                     if (hardwareType.Contains("GSM"))
@@ -184,6 +183,10 @@ namespace PritaLia.Engine
                                     else if (hardwareType.Contains("WIFI/LAN"))
                                     {
                                         _Device.HardwareType = HardwareType.WiFi;
+                                    }
+                                    else
+                                    {
+                                        _Device.HardwareType = HardwareType.Unknown;
                                     }
                                     // For Wi-Fi hardware the module is first taken from the Type
                                     // tokens. A "WIFI Type" key, if present, overrides it below.
@@ -1012,7 +1015,7 @@ namespace PritaLia.Engine
 
                 return deviceConfig;
             }
-            catch (Exception) { }
+            catch (Exception ex) { _logUtil.Error(MethodBase.GetCurrentMethod().Name, ex.Message); }
             return null;
         }
         /// <summary>
@@ -1798,7 +1801,7 @@ namespace PritaLia.Engine
 
                 return deviceConfig;
             }
-            catch (Exception) { }
+            catch (Exception ex) { _logUtil.Error(MethodBase.GetCurrentMethod().Name, ex.Message); }
             return null;
         }
 
@@ -2475,7 +2478,7 @@ namespace PritaLia.Engine
                 }
                 return deviceConfig;
             }
-            catch (Exception) { }
+            catch (Exception ex) { _logUtil.Error(MethodBase.GetCurrentMethod().Name, ex.Message); }
             return null;
         }
         /// <summary>

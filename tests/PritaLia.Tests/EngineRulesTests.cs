@@ -69,6 +69,11 @@ namespace PritaLia.Tests
             Assert.Equal(1, mq.Count);
             Assert.Equal("400002AABB", mq.DeQueue());
 
+            // A mark that is the last byte of a chunk starts the next frame.
+            mq.Enqueue(new byte[] { 0x11, (byte)'@' });
+            mq.Enqueue(new byte[] { 0x00, 0x01, 0xDD });
+            Assert.Equal("400001DD", mq.DeQueue());
+
             // A header announcing 0x0400 payload bytes is over MaxPackageLength (1024).
             mq.Enqueue(new byte[] { (byte)'@', 0x04, 0x00, 0x01, 0x02 });
             mq.Enqueue(new byte[] { (byte)'@', 0x00, 0x01, 0xCC, 0x00 });
