@@ -42,6 +42,11 @@ namespace PritaLia.SerialPortUtility
         /// </summary>
         string CmdType;
         string CmdResponseData;
+        /// <summary>
+        /// Counts the commands sent. The loop starts a new reply when it changes, so chunks kept
+        /// for a command that timed out are not carried into the next one.
+        /// </summary>
+        int CmdNumber = 0;
 
         /// <summary>
         /// 超时时间
@@ -119,6 +124,7 @@ namespace PritaLia.SerialPortUtility
                 _Task = new Task(() =>
                 {
                     var sb = new StringBuilder();
+                    var cmdNumber = 0;
                     while (IsRunning)
                     {
                         try
@@ -135,6 +141,11 @@ namespace PritaLia.SerialPortUtility
 
                                 if (IsExecuting)
                                 {
+                                    if (cmdNumber != CmdNumber)
+                                    {
+                                        sb.Clear();
+                                        cmdNumber = CmdNumber;
+                                    }
                                     // Every chunk is kept while a command is pending, so a reply
                                     // split across several chunks comes back whole.
                                     sb.Append(data);
@@ -149,9 +160,10 @@ namespace PritaLia.SerialPortUtility
                                         if (index1 != -1 && index2 != -1 && index2 > index1)
                                         {
                                             // Clearing IsExecuting is what releases the wait loops
-                                            // in ExecutCMD and ExecutLongCMD.
-                                            IsExecuting = false;
+                                            // in ExecutCMD and ExecutLongCMD, so the reply is
+                                            // stored first.
                                             CmdResponseData = sb.ToString();
+                                            IsExecuting = false;
                                             sb.Clear();
                                         }
                                     }
@@ -210,7 +222,7 @@ namespace PritaLia.SerialPortUtility
                     {
                         byte[] data = new byte[_serialPort.BytesToRead];
                         int read = _serialPort.Read(data, 0, data.Length);
-                        var str = Encoding.ASCII.GetString(data);
+                        var str = Encoding.ASCII.GetString(data, 0, read);
                         if (!string.IsNullOrEmpty(str))
                         {
                             _bufferMQ.Enqueue(str);
@@ -245,6 +257,7 @@ namespace PritaLia.SerialPortUtility
             // Set before the write so the loop is already collecting when a fast reply arrives.
             IsExecuting = true;
             CmdResponseData = null;
+            CmdNumber++;
             var startTime = DateTime.Now;
             _logUtil.Info("ExecutCMD", cmd);
 
@@ -298,6 +311,7 @@ namespace PritaLia.SerialPortUtility
 
             IsExecuting = true;
             CmdResponseData = null;
+            CmdNumber++;
             var startTime = DateTime.Now;
             _logUtil.Info("ExecutCMD", cmd);
 
@@ -375,6 +389,7 @@ namespace PritaLia.SerialPortUtility
 
             IsExecuting = true;
             CmdResponseData = null;
+            CmdNumber++;
             var startTime = DateTime.Now;
             _logUtil.Info("ExecutLongCMD", cmd);
 

@@ -52,6 +52,12 @@ namespace PritaLia.SerialPortUtility
         private string CmdResponseData = null;
 
         /// <summary>
+        /// Counts the commands sent. The consumer starts a new response when it changes, so text
+        /// collected for a command that timed out is not carried into the next one.
+        /// </summary>
+        private int CmdNumber = 0;
+
+        /// <summary>
         /// 串口响应超时时间
         /// </summary>
         public long TimeOut = 3000;
@@ -155,6 +161,7 @@ namespace PritaLia.SerialPortUtility
                 _Task = new Task(() =>
                 {
                     StringBuilder sb = new StringBuilder();
+                    int cmdNumber = 0;
                     // Polls the queue, sleeping 100 ms when it is empty and 10 ms after each
                     // chunk.
                     while (this.IsRunning)
@@ -171,20 +178,29 @@ namespace PritaLia.SerialPortUtility
                             {
                                 if (this.IsExecuting)
                                 {
+                                    if (cmdNumber != this.CmdNumber)
+                                    {
+                                        sb.Clear();
+                                        cmdNumber = this.CmdNumber;
+                                    }
                                     sb.Append(data);
                                     if (!string.IsNullOrEmpty(this.CmdType))
                                     {
                                         // Only the latest chunk is searched, while sb holds every
                                         // chunk since the command started. The command ends only
                                         // if "@" + CmdType and a later "#" arrive in the same
-                                        // chunk; chunk "@VER,OK#" gives start 0, end 7.
+                                        // chunk; chunk "@VER,OK#" gives start 0, end 7. The
+                                        // command filter hands over whole lines, and a status
+                                        // frame is one line.
                                         int start = data.IndexOf("@" + this.CmdType);
                                         int end = data.IndexOf("#");
 
                                         if (start != -1 && end != -1 && end > start)
                                         {
-                                            this.IsExecuting = false;
+                                            // The response is stored before the flag is cleared,
+                                            // so a waiter that sees the flag finds the response.
                                             this.CmdResponseData = sb.ToString();
+                                            this.IsExecuting = false;
                                             sb.Clear();
                                         }
                                     }
@@ -236,8 +252,8 @@ namespace PritaLia.SerialPortUtility
                         // split over several chunks. Encoding.ASCII turns bytes above 127 into
                         // '?'.
                         var buffer = new byte[this._serialPort.BytesToRead];
-                        this._serialPort.Read(buffer, 0, buffer.Length);
-                        var response = Encoding.ASCII.GetString(buffer);
+                        int read = this._serialPort.Read(buffer, 0, buffer.Length);
+                        var response = Encoding.ASCII.GetString(buffer, 0, read);
                         if (!string.IsNullOrEmpty(response))
                         {
                             this._bufferMQ.Enqueue(response);
@@ -276,6 +292,7 @@ namespace PritaLia.SerialPortUtility
 
             this._bufferMQ.Clear();
             this.CmdResponseData = null;
+            this.CmdNumber++;
 
             var time = DateTime.Now;
             this._logUtil.Info(nameof(ExecutCMD), cmd);
@@ -340,6 +357,7 @@ namespace PritaLia.SerialPortUtility
 
             this._bufferMQ.Clear();
             this.CmdResponseData = null;
+            this.CmdNumber++;
 
             var time = DateTime.Now;
             this._logUtil.Info(nameof(ExecutCMD), cmd);
@@ -425,6 +443,7 @@ namespace PritaLia.SerialPortUtility
 
             this._bufferMQ.Clear();
             this.CmdResponseData = null;
+            this.CmdNumber++;
 
             var time = DateTime.Now;
             this._logUtil.Info(nameof(ExecutLongCMD), cmd);

@@ -69,6 +69,20 @@ namespace PritaLia.Tests
         }
 
         [Fact]
+        public void Command_AfterAnUnansweredOne_GetsOnlyItsOwnReply()
+        {
+            using (new StandIn())
+            {
+                var helper = new PritaLia.SerialPortUtility.SerialPortHelper(StandIn.Port, 9600);
+                Assert.True(helper.Start());
+                // The device answers an unknown command with "@ERROR#", so the wait times out.
+                Assert.Null(helper.ExecutCMD("Ver", "#Ver", true));
+                Assert.Equal("timeinterval: 60\r\n@CMD,018,OK#\r\n", helper.ExecutCMD("CMD", "#D5018", true));
+                helper.Dispose();
+            }
+        }
+
+        [Fact]
         public void VerifyPassword_OfALockedDevice()
         {
             foreach (var (password, expected) in new[] { ("000000", true), ("123456", false) })

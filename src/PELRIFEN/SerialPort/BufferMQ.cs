@@ -110,7 +110,10 @@ namespace PELRIFEN.SerialPort
         /// </summary>
         public void Clear()
         {
-            _MQ.Clear();
+            lock (this)
+            {
+                _MQ.Clear();
+            }
         }
     }
 }

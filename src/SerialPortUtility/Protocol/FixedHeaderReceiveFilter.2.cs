@@ -11,7 +11,7 @@ namespace PritaLia.SerialPortUtility.Protocol
     public class FixedHeaderReceiveFilter : IReceiveFilter<byte[]>
     {
         /// <summary>
-        /// Packet limit in bytes. The check below also counts any bytes skipped before the mark.
+        /// Packet limit in bytes, header included.
         /// </summary>
         public int MaxPackageLength = 1024;
         static readonly int FixedHeaderLength = 3;
@@ -73,9 +73,10 @@ namespace PritaLia.SerialPortUtility.Protocol
                 // Length bytes 0x01 0x2C become the hex text "012C", which is 300, so the whole
                 // packet is 3 + 300 = 303 bytes.
                 var dataLen = Convert.ToInt32(BitConverter.ToString(data, beginIndex + BeginMark.Length, FixedHeaderLength - BeginMark.Length).Replace("-", ""), 16);
-                if ((beginIndex + FixedHeaderLength + dataLen) > MaxPackageLength)
+                if ((FixedHeaderLength + dataLen) > MaxPackageLength)
                 {
                     _Buffer = null;//结果包长度大于允许长度，缓存清空
+                    Subcontracting(BytesUtil.CloneRange(data, beginIndex + 1, data.Length - beginIndex - 1), ref refData);
                     return;
                 }
 

@@ -97,12 +97,12 @@ namespace PritaLia.SerialPortUtility.Protocol
                 // The two length bytes are read big-endian through their hex text. 0x01 0x2C gives
                 // "012C" = 300 payload bytes, so the packet is 303 bytes with its header.
                 int contentLength = Convert.ToInt32(BitConverter.ToString(data, index + FixedHeaderReceiveFilter.BeginMark.Length, FixedHeaderLength - FixedHeaderReceiveFilter.BeginMark.Length).Replace("-", ""), 16);
-                // The limit also counts the skipped bytes before '@'. When it is exceeded,
-                // everything from this '@' on is discarded, including later packets in the same
-                // data.
-                if (index + FixedHeaderLength + contentLength > this.MaxPackageLength)
+                // The limit counts the packet alone, not the skipped bytes before '@'. When it is
+                // exceeded, this '@' is no packet start, and parsing goes on after it.
+                if (FixedHeaderLength + contentLength > this.MaxPackageLength)
                 {
                     this._Buffer = null;
+                    this.Subcontracting(BytesUtil.CloneRange(data, index + 1, data.Length - index - 1), ref refData);
                     return;
                 }
                 // The payload is not complete yet, so bytes from the '@' on are kept for the next
