@@ -47,7 +47,7 @@ namespace PritaLia.Tests
         /// <summary>Whether the stand-in printed that it received this line.</summary>
         public bool Received(string line)
         {
-            lock (_lines) return _lines.Contains("RX " + line);
+            return Count(line) > 0;
         }
 
         /// <summary>How many times the stand-in printed that it received this line.</summary>
