@@ -2543,7 +2543,7 @@ namespace PritaLia
                 var ids = GetCheckIds();
                 if (ids != null && ids.Count() > 0)
                 {
-                    List<TAG> dd = new List<TAG>();
+                    List<TAG> newTagList = new List<TAG>();
                     // Rebuilds the list without the selected IDs and renumbers from 1. Example:
                     // deleting ID 2 from 1, 2, 3 leaves 1, 2, where the old 3 is now 2.
                     foreach (TAG tag in this._Config.TagList)
@@ -2551,16 +2551,16 @@ namespace PritaLia
                         var count = ids.Count(a => a == tag.ID);
                         if (count == 0)
                         {
-                            dd.Add(new TAG()
+                            newTagList.Add(new TAG()
                             {
-                                ID = (dd.Count + 1),
+                                ID = (newTagList.Count + 1),
                                 Type = tag.Type,
                                 Channel = tag.Channel,
                                 TagID = tag.TagID
                             });
                         }
                     }
-                    this._Config.TagList = dd;
+                    this._Config.TagList = newTagList;
 
                     ShowTagList();
                 }

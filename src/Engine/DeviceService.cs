@@ -946,7 +946,7 @@ namespace PritaLia.Engine
                         Dictionary<string, string> keyValues = null;
                         if (Helper.GetCMDStatus(cmdType, result, out status, out keyValues))
                         {
-                            List<TAG> tAGs = new List<TAG>();
+                            List<TAG> tagList = new List<TAG>();
                             try
                             {
                                 // Full-width colons are turned into ASCII colons first so both
@@ -970,7 +970,7 @@ namespace PritaLia.Engine
                                                 TAG _TAG = new TAG();
                                                 // IDs start at 1 and count only entries that parsed,
                                                 // so a dropped line leaves no gap in the numbering.
-                                                _TAG.ID = tAGs.Count + 1;
+                                                _TAG.ID = tagList.Count + 1;
                                                 // Fixed-width slices: two characters after "Type:",
                                                 // two after "Channel:" and eight after "Tag ID:",
                                                 // each trimmed. For "Type:01 Channel:03 Tag
@@ -982,7 +982,7 @@ namespace PritaLia.Engine
                                                 _TAG.Type = Convert.ToInt32(tag.Substring(tag.IndexOf("Type:") + 5, 2).Trim());
                                                 _TAG.Channel = tag.Substring(tag.IndexOf("Channel:") + 8, 2).Trim();
                                                 _TAG.TagID = tag.Substring(tag.IndexOf("Tag ID:") + 7, 8).Trim();
-                                                tAGs.Add(_TAG);
+                                                tagList.Add(_TAG);
                                             }
                                             catch (Exception) { }
                                         }
@@ -993,9 +993,9 @@ namespace PritaLia.Engine
                             // A reply with no parsable tag is stored as null, not as an empty
                             // list. Readers must check for null. The write path skips the tag step
                             // for both null and empty.
-                            if (tAGs.Count > 0)
+                            if (tagList.Count > 0)
                             {
-                                deviceConfig.TagList = tAGs;
+                                deviceConfig.TagList = tagList;
                             }
                             else
                             {
@@ -1752,7 +1752,7 @@ namespace PritaLia.Engine
                         Dictionary<string, string> keyValues = null;
                         if (Helper.GetCMDStatus(cmdType, result, out status, out keyValues))
                         {
-                            List<TAG> tAGs = new List<TAG>();
+                            List<TAG> tagList = new List<TAG>();
                             try
                             {
                                 // Same parsing as the GSM read: fixed-width Type, Channel and Tag
@@ -1769,11 +1769,11 @@ namespace PritaLia.Engine
                                             try
                                             {
                                                 TAG _TAG = new TAG();
-                                                _TAG.ID = tAGs.Count + 1;
+                                                _TAG.ID = tagList.Count + 1;
                                                 _TAG.Type = Convert.ToInt32(tag.Substring(tag.IndexOf("Type:") + 5, 2).Trim());
                                                 _TAG.Channel = tag.Substring(tag.IndexOf("Channel:") + 8, 2).Trim();
                                                 _TAG.TagID = tag.Substring(tag.IndexOf("Tag ID:") + 7, 8).Trim();
-                                                tAGs.Add(_TAG);
+                                                tagList.Add(_TAG);
                                             }
                                             catch (Exception) { }
                                         }
@@ -1781,9 +1781,9 @@ namespace PritaLia.Engine
                                 }
                             }
                             catch (Exception) { }
-                            if (tAGs.Count > 0)
+                            if (tagList.Count > 0)
                             {
-                                deviceConfig.TagList = tAGs;
+                                deviceConfig.TagList = tagList;
                             }
                             else
                             {
@@ -2430,7 +2430,7 @@ namespace PritaLia.Engine
                         Dictionary<string, string> keyValues = null;
                         if (Helper.GetCMDStatus(cmdType, result, out status, out keyValues))
                         {
-                            List<TAG> tAGs = new List<TAG>();
+                            List<TAG> tagList = new List<TAG>();
                             try
                             {
                                 // Same parsing as the GSM read: fixed-width Type, Channel and Tag
@@ -2447,11 +2447,11 @@ namespace PritaLia.Engine
                                             try
                                             {
                                                 TAG _TAG = new TAG();
-                                                _TAG.ID = tAGs.Count + 1;
+                                                _TAG.ID = tagList.Count + 1;
                                                 _TAG.Type = Convert.ToInt32(tag.Substring(tag.IndexOf("Type:") + 5, 2).Trim());
                                                 _TAG.Channel = tag.Substring(tag.IndexOf("Channel:") + 8, 2).Trim();
                                                 _TAG.TagID = tag.Substring(tag.IndexOf("Tag ID:") + 7, 8).Trim();
-                                                tAGs.Add(_TAG);
+                                                tagList.Add(_TAG);
                                             }
                                             catch (Exception) { }
                                         }
@@ -2459,9 +2459,9 @@ namespace PritaLia.Engine
                                 }
                             }
                             catch (Exception) { }
-                            if (tAGs.Count > 0)
+                            if (tagList.Count > 0)
                             {
-                                deviceConfig.TagList = tAGs;
+                                deviceConfig.TagList = tagList;
                             }
                             else
                             {

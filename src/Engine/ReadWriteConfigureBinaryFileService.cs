@@ -99,7 +99,7 @@ namespace PritaLia.Engine
             _logUtil.Info(MethodBase.GetCurrentMethod().Name, "打开串口成功！");
             #endregion
 
-            Boolean isInterruptCommunication = false;
+            Boolean isTransferComplete = false;
             Byte[] configFileContent = null;
 
             try
@@ -162,7 +162,7 @@ namespace PritaLia.Engine
 
                 // This is set only after every step has passed. Any exception above leaves it
                 // false, and the read is reported as failed.
-                isInterruptCommunication = true;
+                isTransferComplete = true;
 
                 #region Report Read Result
                 int fileTotalLength = 0;
@@ -200,7 +200,7 @@ namespace PritaLia.Engine
                 _logUtil.Info(MethodBase.GetCurrentMethod().Name, "关闭串口成功！");
             }
 
-            if (isInterruptCommunication)
+            if (isTransferComplete)
             {
                 _logUtil.Info(MethodBase.GetCurrentMethod().Name, "文件传输成功！");
                 // Progress is forced to 100 before the result, so a listener never sees completion
@@ -263,7 +263,7 @@ namespace PritaLia.Engine
             _logUtil.Info(MethodBase.GetCurrentMethod().Name, "打开串口成功！");
             #endregion
 
-            Boolean isInterruptCommunication = false;
+            Boolean isTransferComplete = false;
 
             try
             {
@@ -317,7 +317,7 @@ namespace PritaLia.Engine
                     }
                     if (outType == BytesUtil.ToHexString(UTF8Encoding.ASCII.GetBytes("END")))
                     {//全部写入完毕
-                        isInterruptCommunication = true;
+                        isTransferComplete = true;
                         break;
                     }
                     if (outType == BytesUtil.ToHexString(UTF8Encoding.ASCII.GetBytes("REW")))
@@ -351,7 +351,7 @@ namespace PritaLia.Engine
                 _logUtil.Info(MethodBase.GetCurrentMethod().Name, "关闭串口成功！");
             }
 
-            if (isInterruptCommunication)
+            if (isTransferComplete)
             {
                 _logUtil.Info(MethodBase.GetCurrentMethod().Name, "文件传输成功！");
                 if (this.OnWriteProgress != null) OnWriteProgress(100);

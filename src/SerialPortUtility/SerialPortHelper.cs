@@ -490,8 +490,8 @@ namespace PritaLia.SerialPortUtility
                 int start = data.LastIndexOf("@");
                 int end = data.LastIndexOf("#");
 
-                var arr = data.Substring(start + 1, end - start - 1);
-                cmdStatus = arr.Split(new char[] { ',' });
+                var cmdContent = data.Substring(start + 1, end - start - 1);
+                cmdStatus = cmdContent.Split(new char[] { ',' });
 
                 if (cmdStatus[0].ToUpper() == cmdType.ToUpper())
                 {

@@ -33,7 +33,7 @@ namespace PritaLia.SerialPortUtility.Protocol
                     _Buffer.Clear();
 
                     var list = new List<string>();
-                    Subcontracting(raw, ref list);
+                    SplitPackets(raw, ref list);
                     return list;
                 }
                 catch (Exception) { }
@@ -41,7 +41,7 @@ namespace PritaLia.SerialPortUtility.Protocol
             }
         }
 
-        void Subcontracting(string data, ref List<string> refData)
+        void SplitPackets(string data, ref List<string> refData)
         {
             try
             {
@@ -60,7 +60,7 @@ namespace PritaLia.SerialPortUtility.Protocol
 
                 if ((ent_Index + EndMark.Length) < data.Length)
                 {
-                    Subcontracting(data.Substring(ent_Index + EndMark.Length), ref refData);
+                    SplitPackets(data.Substring(ent_Index + EndMark.Length), ref refData);
                 }
             }
             catch (Exception)

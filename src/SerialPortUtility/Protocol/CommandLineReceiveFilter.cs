@@ -44,7 +44,7 @@ namespace PritaLia.SerialPortUtility.Protocol
                     this._Buffer.Clear();
 
                     List<string> refData = new List<string>();
-                    this.Subcontracting(newData, ref refData);
+                    this.SplitPackets(newData, ref refData);
                     return refData;
                 }
                 catch (Exception ex)
@@ -60,7 +60,7 @@ namespace PritaLia.SerialPortUtility.Protocol
         /// </summary>
         /// <param name="data"></param>
         /// <param name="refData"></param>
-        private void Subcontracting(string data, ref List<string> refData)
+        private void SplitPackets(string data, ref List<string> refData)
         {
             // Splits off each line with its "\r\n" kept, and the tail without one stays in
             // _Buffer. "A\r\nB" yields ["A\r\n"] and keeps "B". Recursion depth equals the line
@@ -83,7 +83,7 @@ namespace PritaLia.SerialPortUtility.Protocol
 
                 if (index + EndMark.Length < data.Length)
                 {
-                    this.Subcontracting(data.Substring(index + EndMark.Length), ref refData);
+                    this.SplitPackets(data.Substring(index + EndMark.Length), ref refData);
                 }
             }
             catch (Exception ex)

@@ -45,7 +45,7 @@ namespace PritaLia.SerialPortUtility.Protocol
                     _Buffer = null;
 
                     var list = new List<byte[]>();
-                    Subcontracting(raw, ref list);
+                    SplitPackets(raw, ref list);
                     return list;
                 }
                 catch (Exception) { }
@@ -53,7 +53,7 @@ namespace PritaLia.SerialPortUtility.Protocol
             }
         }
 
-        void Subcontracting(byte[] data, ref List<byte[]> refData)
+        void SplitPackets(byte[] data, ref List<byte[]> refData)
         {
             try
             {
@@ -76,7 +76,7 @@ namespace PritaLia.SerialPortUtility.Protocol
                 if ((FixedHeaderLength + dataLen) > MaxPackageLength)
                 {
                     _Buffer = null;//结果包长度大于允许长度，缓存清空
-                    Subcontracting(BytesUtil.CloneRange(data, beginIndex + 1, data.Length - beginIndex - 1), ref refData);
+                    SplitPackets(BytesUtil.CloneRange(data, beginIndex + 1, data.Length - beginIndex - 1), ref refData);
                     return;
                 }
 
@@ -94,7 +94,7 @@ namespace PritaLia.SerialPortUtility.Protocol
                 beginIndex = beginIndex + FixedHeaderLength + dataLen;
                 if (beginIndex < data.Length)
                 {
-                    Subcontracting(BytesUtil.CloneRange(data, beginIndex, data.Length - beginIndex), ref refData);
+                    SplitPackets(BytesUtil.CloneRange(data, beginIndex, data.Length - beginIndex), ref refData);
                 }
             }
             catch (Exception)

@@ -63,7 +63,7 @@ namespace PritaLia.SerialPortUtility.Protocol
                     this._Buffer = null;
 
                     List<byte[]> refData = new List<byte[]>();
-                    this.Subcontracting(newData, ref refData);
+                    this.SplitPackets(newData, ref refData);
                     return refData;
                 }
                 catch (Exception ex)
@@ -79,7 +79,7 @@ namespace PritaLia.SerialPortUtility.Protocol
         /// </summary>
         /// <param name="data"></param>
         /// <param name="refData"></param>
-        private void Subcontracting(byte[] data, ref List<byte[]> refData)
+        private void SplitPackets(byte[] data, ref List<byte[]> refData)
         {
             try
             {
@@ -102,7 +102,7 @@ namespace PritaLia.SerialPortUtility.Protocol
                 if (FixedHeaderLength + contentLength > this.MaxPackageLength)
                 {
                     this._Buffer = null;
-                    this.Subcontracting(BytesUtil.CloneRange(data, index + 1, data.Length - index - 1), ref refData);
+                    this.SplitPackets(BytesUtil.CloneRange(data, index + 1, data.Length - index - 1), ref refData);
                     return;
                 }
                 // The payload is not complete yet, so bytes from the '@' on are kept for the next
@@ -120,7 +120,7 @@ namespace PritaLia.SerialPortUtility.Protocol
                 index = index + FixedHeaderLength + contentLength;
                 // Each packet is returned with its header, and the remainder is parsed
                 // recursively.
-                if (index < data.Length) { this.Subcontracting(BytesUtil.CloneRange(data, index, data.Length - index), ref refData); }
+                if (index < data.Length) { this.SplitPackets(BytesUtil.CloneRange(data, index, data.Length - index), ref refData); }
             }
             catch (Exception ex)
             {
