@@ -18,7 +18,7 @@ namespace PritaLia
 
         private void btnSubmit_Click(object sender, RoutedEventArgs e)
         {
-            string sPassword = txtPassword.Password.ToString();
+            string sPassword = txtPassword.Password;
 
             // Exactly six digits are required; empty input gets the warning too.
             if (string.IsNullOrEmpty(sPassword) || !Regex.IsMatch(sPassword, @"^\d{6}$"))

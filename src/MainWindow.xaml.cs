@@ -569,8 +569,7 @@ namespace PritaLia
                             // Otherwise l_164 is shown and nothing is written.
                             if (HWInfoModel.IsConfigValid(devHW, fileHW))
                             {
-                                byte[] dataBin = packageResult.Data.ContentBytes;
-                                _AppServer.WriteConfigureBinaryFile(dataBin);
+                                _AppServer.WriteConfigureBinaryFile(packageResult.Data.ContentBytes);
                                 isSend = true;
                             }
                         }

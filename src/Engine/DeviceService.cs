@@ -2811,7 +2811,7 @@ namespace PritaLia.Engine
                 ExitConfiguration();
                 Helper.Dispose();
             }
-            catch (Exception ex) { _logUtil.Error(MethodBase.GetCurrentMethod().Name, ex.Message.ToString()); }
+            catch (Exception ex) { _logUtil.Error(MethodBase.GetCurrentMethod().Name, ex.Message); }
 
         }
     }

@@ -135,9 +135,9 @@ namespace PritaLia.Engine
                     {
                         throw new Exception("发送的请求读取配置指令失败！");
                     }
-                    // Example: 3 packages give 33, 66 and 100. The float casts keep the division
+                    // Example: 3 packages give 33, 66 and 100. The float cast keeps the division
                     // from truncating to 0.
-                    int progress = (int)(((float)(i + 1) / (float)packageTotal) * 100);
+                    int progress = (int)(((float)(i + 1) / packageTotal) * 100);
                     _logUtil.Info(MethodBase.GetCurrentMethod().Name, "progress:  " + progress);
                     if (progress > 100) progress = 100;
                     if (this.OnReadProgress != null) OnReadProgress(progress);
@@ -325,7 +325,7 @@ namespace PritaLia.Engine
                         packageIndex = Convert.ToInt32(UTF8Encoding.ASCII.GetString(BytesUtil.FromHexString(outParameters[1])));
                         // Example: 10 packages and a request for package 4 give (4+1)/10 = 50. A
                         // request for the last package gives more than 100, hence the clamp below.
-                        int progress = (int)(((float)(packageIndex + 1) / (float)this._configPackageItems.Count) * 100);
+                        int progress = (int)(((float)(packageIndex + 1) / this._configPackageItems.Count) * 100);
                         _logUtil.Info(MethodBase.GetCurrentMethod().Name, "进度:  " + progress);
                         if (progress > 100) progress = 100;
                         if (this.OnWriteProgress != null) OnWriteProgress(progress);
@@ -625,7 +625,7 @@ namespace PritaLia.Engine
                 var uText = curText.Substring(0, curText.LastIndexOf("2C") + 2);
                 // The checksum field arrives as ASCII text of hex digits, so it is decoded twice:
                 // hex to text, then text to bytes.
-                var crcData = BytesUtil.FromHexString(curText.Substring(curText.LastIndexOf("2C") + 2, curText.LastIndexOf("23") - curText.LastIndexOf("2C") - 2));
+                var crcData = BytesUtil.FromHexString(curText.Substring(curText.LastIndexOf("2C") + 2, curText.LastIndexOf(_endMark) - curText.LastIndexOf("2C") - 2));
 
                 if (!CRC.Check(BytesUtil.FromHexString(uText), BytesUtil.FromHexString(System.Text.UTF8Encoding.ASCII.GetString(crcData))))
                     return false;
@@ -695,7 +695,7 @@ namespace PritaLia.Engine
                 #endregion
 
                 //CRC校验
-                var crcBytes = BytesUtil.FromHexString(curText.Substring(0, curText.LastIndexOf("2C") + 2));
+                var crcBytes = BytesUtil.FromHexString(curText.Substring(0, curText.LastIndexOf(mark) + 2));
                 var _crcBytes = BytesUtil.FromHexString(System.Text.UTF8Encoding.ASCII.GetString(BytesUtil.FromHexString(crcText)));
                 if (!CRC.Check(crcBytes, _crcBytes))
                     return false;

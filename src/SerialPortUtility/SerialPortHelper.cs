@@ -564,7 +564,7 @@ namespace PritaLia.SerialPortUtility
                 }
                 catch (Exception ex)
                 {
-                    _logUtil.Error(MethodBase.GetCurrentMethod().Name, ex.Message.ToString());
+                    _logUtil.Error(MethodBase.GetCurrentMethod().Name, ex.Message);
                 }
             }
 
